@@ -5,12 +5,10 @@ using System.Diagnostics;
 using System.Windows.Threading;
 using Common;
 
-using Common.Classes;
 using Common.Controls;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 
-using Ash_Input;
 using Ash_Lang2;
 
 using Ash_Inet;
@@ -22,11 +20,8 @@ using BGRemover;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 
 using Forms = System.Windows.Forms;
-using Ash_Image;
-using Ash_Floater;
 
 using Peru;
-using Peru.Config;
 
 namespace BGR
 {

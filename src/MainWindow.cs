@@ -1,8 +1,6 @@
 using BGR.classes;
 using BGR.Interop;
-using BGR.Interop.ABMenuInterop;
 using BGR.Interop.classes;
-using BGR.langStrings;
 using BGR.ToolMenuPanels;
 using System;
 using System.Windows;

@@ -342,8 +342,8 @@ namespace BGR
                 case MainCommands.pelmerel:
                     OnPelmerelButton();
                     return true;
-                case MainCommands.wizard_step1_forward:
-                case MainCommands.wizard_step1_change:
+                case MainCommands.wizard_next:
+                case MainCommands.wizard_back:
                     HandleWizardAction(command);
                     return true;
                 default:
@@ -822,9 +822,8 @@ namespace BGR
             }
         }
         /// <summary>
-        /// While an editor is active, every shortcut goes to the editor, including Plus, Minus and
-        /// B. Without an editor only Plus, Minus and B do anything. F1, F5 and the arrow keys are
-        /// ignored.
+        /// While an editor is active, every shortcut goes to the editor first. Plus, Minus and B
+        /// then zoom in either case; without an editor F1, F5 and the arrow keys are ignored.
         /// </summary>
         private void ShortCutsExecuted(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
@@ -833,7 +832,6 @@ namespace BGR
             if (m_ActualEditor != null)
             {
                 m_ActualEditor.ExecuteShortCut(sCommand);
-                return;
             }
             ShortCutsExecutedNormalMode(sCommand);
         }
@@ -1144,6 +1142,7 @@ namespace BGR
                             try
                             {
                                 mainView.setImageProcessor(m_ActualImage);
+                                m_ActualImage.UpdateParams(LoadInt(Globals.REG_JPEGQUALITY, 100));
                             }
                             catch (Exception Ex)
                             {

@@ -2,7 +2,6 @@ namespace BGR.classes
 {
     using Common.Logging.Classes;
     using Common.Logging.Interfaces;
-    using Common.Classes;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -100,6 +99,7 @@ namespace BGR.classes
                 ResetEditvalues();
                 UpdatePicture();
                 MainWindow.Instance.HandleUpdateEnableControls();
+                m_bCloseAllowed = true;
                 return currentRotation;
             }
             else if (currentRotation == 1)
@@ -269,6 +269,7 @@ namespace BGR.classes
                     ResetEditvalues();
                     UpdatePicture();
                     MainWindow.Instance.HandleUpdateEnableControls();
+                    m_bCloseAllowed = true;
                     return -1;
                 }
                 CorrectOverlayEditValues(0);
@@ -302,6 +303,7 @@ namespace BGR.classes
                 ResetEditvalues();
                 UpdatePicture();
                 MainWindow.Instance.HandleUpdateEnableControls();
+                m_bCloseAllowed = true;
                 return -1;
             }
             m_bCloseAllowed = false;
@@ -312,6 +314,7 @@ namespace BGR.classes
                 ResetEditvalues();
                 UpdatePicture();
                 MainWindow.Instance.HandleUpdateEnableControls();
+                m_bCloseAllowed = true;
                 return -1;
             }
             else if (currentRotation > 0)

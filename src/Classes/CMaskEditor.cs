@@ -425,7 +425,7 @@ namespace BGR.classes
                 {
                     double factor = (MainWindow.Instance.LoadInt(classes.Globals.REG_INVERTMOUSEWHEEL, 0) == 0) ? 1.0 : -1.0;
                     bool bToUp = (e.Delta * factor) > 0;
-                    m_ParentEditorPanel.sendUserCommand(bToUp ? classes.Globals.EditorMessage.IncreaseBrushSize : classes.Globals.EditorMessage.DecreaseBrushSize);
+                    m_ParentEditorPanel.sendUserCommand(bToUp ? classes.Globals.EditorMessage.MouseWheelUp : classes.Globals.EditorMessage.MouseWheelDown);
 
                     e.Handled = true;
                     return;

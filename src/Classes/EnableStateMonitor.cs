@@ -105,8 +105,8 @@ namespace BGR.classes
 
                     case MainCommands.openfile:
                     case MainCommands.help:
-                    case MainCommands.settings_webpage:
-                    case MainCommands.mypelmerel:
+                    case MainCommands.more:
+                    case MainCommands.pelmerel:
                     case MainCommands.ovl_mirror_h:
                     case MainCommands.ovl_mirror_v:
 
@@ -120,8 +120,8 @@ namespace BGR.classes
                     case MainCommands.upscale:
                         b = new Binding("Enabled");
                         break;
-                    case MainCommands.zoom_in:
-                    case MainCommands.zoom_out:
+                    case MainCommands.zoom_plus:
+                    case MainCommands.zoom_minus:
                     case MainCommands.zoom_fit:
                     case MainCommands.editor_maskedit:
                     case MainCommands.editor_changeBackground:

@@ -172,10 +172,10 @@ namespace BGR.classes
                 case MainCommands.about:
                     return Ash_Lang2.Interop.Lang._("BGR.CMainWindow.MenuHelp.About", "About...");
 
-                case MainCommands.zoom_in:
+                case MainCommands.zoom_plus:
                     return Ash_Lang2.Interop.Lang._("BGR.CMainWindow.MenuView.ZoomIn", "Zoom in");
 
-                case MainCommands.zoom_out:
+                case MainCommands.zoom_minus:
                     return Ash_Lang2.Interop.Lang._("BGR.CMainWindow.MenuView.ZoomOut", "Zoom out");
 
                 case MainCommands.zoom_fit:
@@ -190,10 +190,10 @@ namespace BGR.classes
                 case MainCommands.help:
                     return Ash_Lang2.Interop.Lang._("BGR.CMainWindow.MenuHelp.Help", "Help");
 
-                case MainCommands.settings_webpage:
+                case MainCommands.more:
                     return Ash_Lang2.Interop.Lang._("BGR.MenuSettings", "Settings");
 
-                case MainCommands.mypelmerel:
+                case MainCommands.pelmerel:
                     return Ash_Lang2.Interop.Lang._("BGR.CMainWindow.MenuMyPelmerel", "MyPelmerel");
 
                 case MainCommands.ovl_mirror_h:
@@ -266,10 +266,10 @@ namespace BGR.classes
                 case MainCommands.language:
                     return Ash_Lang2.Interop.Lang._to("BGR.CMainWindow.MenuSettings.Language", "Language...", target, property);
 
-                case MainCommands.zoom_in:
+                case MainCommands.zoom_plus:
                     return Ash_Lang2.Interop.Lang._to("BGR.CMainWindow.MenuView.ZoomIn", "Zoom in", target, property);
 
-                case MainCommands.zoom_out:
+                case MainCommands.zoom_minus:
                     return Ash_Lang2.Interop.Lang._to("BGR.CMainWindow.MenuView.ZoomOut", "Zoom out", target, property);
 
                 case MainCommands.zoom_fit:
@@ -293,10 +293,10 @@ namespace BGR.classes
                 case MainCommands.help:
                     return Ash_Lang2.Interop.Lang._to("BGR.CMainWindow.MenuHelp.Help", "Help", target, property);
 
-                case MainCommands.settings_webpage:
+                case MainCommands.more:
                     return Ash_Lang2.Interop.Lang._to("BGR.MenuSettings", "Settings", target, property);
 
-                case MainCommands.mypelmerel:
+                case MainCommands.pelmerel:
                     return Ash_Lang2.Interop.Lang._to("BGR.CMainWindow.MenuMyPelmerel", "MyPelmerel", target, property);
 
 
