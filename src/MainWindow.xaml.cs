@@ -815,6 +815,15 @@ namespace BGR
                     HandleMainCommands(MainCommands.zoom_fit);
                     break;
                 }
+                case "F1":
+                {
+                    // An active editor shows its own help topic for F1.
+                    if (m_ActualEditor == null)
+                    {
+                        HandleMainCommands(MainCommands.help);
+                    }
+                    break;
+                }
                 default:
                 {
                     break;
@@ -823,7 +832,8 @@ namespace BGR
         }
         /// <summary>
         /// While an editor is active, every shortcut goes to the editor first. Plus, Minus and B
-        /// then zoom in either case; without an editor F1, F5 and the arrow keys are ignored.
+        /// then zoom in either case, and F1 shows help; without an editor F5 and the arrow keys are
+        /// ignored.
         /// </summary>
         private void ShortCutsExecuted(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
@@ -976,7 +986,7 @@ namespace BGR
                     if (closeAllTools(false))
                     {
                         setNewFile(files[0]);
-                        StoreString(Globals.REG_OPENFILE_LASTFOLDER, files[0]);
+                        StoreString(Globals.REG_OPENFILE_LASTFOLDER, System.IO.Path.GetDirectoryName(files[0]));
                     }
                 }
             }

@@ -127,6 +127,16 @@ namespace BGR.classes
 
         public override void ExecuteShortCut(string sCommand)
         {
+            // An arrow key moves the subject one pixel from its current marks, like a drag of the
+            // move mark, and hands the new place to the processor.
+            bool bArrowKey = (sCommand == "Right" || sCommand == "Left" || sCommand == "Up" || sCommand == "Down");
+            if (bArrowKey)
+            {
+                for (int i = 0; i < m_nEditMarkCount; i++)
+                {
+                    m_aLastMarkPoints[i] = m_aEditMarks[i].pt;
+                }
+            }
             switch (sCommand)
             {
                 case "F1":
@@ -144,6 +154,12 @@ namespace BGR.classes
                 case "Down":
                     MoveEditMark(m_aEditMarks[0].pt, new Point(m_aEditMarks[0].pt.X, m_aEditMarks[0].pt.Y + 1), new Vector(0.0, 1.0));
                     break;
+            }
+            if (bArrowKey)
+            {
+                EndEditMark();
+                m_PictureView.ImageProcessorObject().ChangeBackground_MoveOverlayImage(m_aEditMarks[0].pt.X, m_aEditMarks[0].pt.Y);
+                UpdatePicture();
             }
         }
 

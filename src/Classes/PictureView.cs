@@ -442,6 +442,7 @@ namespace BGR.classes
 
         public void Zoom(double fFactor)
         {
+            m_bZoomSliderMoved = true;
             HandleSetZoom(m_fZoom * fFactor);
             m_ParentSizingControl.UpdateLayout();
         }

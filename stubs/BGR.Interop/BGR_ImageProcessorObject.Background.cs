@@ -29,7 +29,7 @@ namespace BGR.Interop.classes
 
         /// <summary>
         /// Starts a change-background session: the subject is the cut-out cropped to the mask's
-        /// bounding box; the background starts transparent at the original size.
+        /// bounding box; the background starts transparent.
         /// </summary>
         public void ChangeBackground_InitThreaded(IProgressWindow window)
         {
@@ -104,6 +104,10 @@ namespace BGR.Interop.classes
                         m_Subject = Pixels.Rotate90(m_Subject, nCommand == CmdRotateL);
                         m_OriginalOverlayRect = new Rect(m_OriginalOverlayRect.X, m_OriginalOverlayRect.Y, m_OriginalOverlayRect.Height, m_OriginalOverlayRect.Width);
                         m_OverlayPlacement = new Rect(m_OverlayPlacement.X, m_OverlayPlacement.Y, m_OverlayPlacement.Height, m_OverlayPlacement.Width);
+                        if (m_nBgMode == BgTransparent)
+                        {
+                            BuildBackground();
+                        }
                         return nCommand == CmdRotateL ? 90 : 270;
                     case CmdColNormal:
                     case CmdColSepia:
@@ -121,7 +125,8 @@ namespace BGR.Interop.classes
                         m_Subject = Pixels.Resize(m_Subject, m_Subject.m_nWidth * 4, m_Subject.m_nHeight * 4, true);
                         m_nCanvasScale *= 4;
                         m_OriginalOverlayRect = Scaled(m_OriginalOverlayRect, 4);
-                        m_OverlayPlacement = Scaled(m_OverlayPlacement, 4);
+                        // The editor keeps the subject's corner and takes the new size.
+                        m_OverlayPlacement.Size = Scaled(m_OverlayPlacement, 4).Size;
                         return 1;
                     default:
                         return 0;
@@ -199,8 +204,8 @@ namespace BGR.Interop.classes
         }
 
         /// <summary>
-        /// Rebuilds the background with blur radius nBlur when it changed; 1 when the canvas size
-        /// changed since the last call, else 0; -1 outside a session.
+        /// Rebuilds the background with blur radius nBlur when it changed; 1 when the shown background
+        /// changed (rebuilt, or another canvas size since the last call), else 0; -1 outside a session.
         /// </summary>
         public int ChangeBackground_UpdateBGImageThreaded(IProgressWindow window, int nBlur)
         {
@@ -211,18 +216,16 @@ namespace BGR.Interop.classes
                     return -1;
                 }
                 nBlur = Pixels.Clamp(nBlur, 0, 100);
-                if (nBlur != m_nBlur)
+                bool bRebuilt = (nBlur != m_nBlur && m_nBgMode == BgBlur);
+                m_nBlur = nBlur;
+                if (bRebuilt)
                 {
-                    m_nBlur = nBlur;
-                    if (m_nBgMode == BgBlur)
-                    {
-                        BuildBackground();
-                    }
+                    BuildBackground();
                 }
                 bool bSizeChanged = m_Canvas.m_nWidth != m_nReportedCanvasWidth || m_Canvas.m_nHeight != m_nReportedCanvasHeight;
                 m_nReportedCanvasWidth = m_Canvas.m_nWidth;
                 m_nReportedCanvasHeight = m_Canvas.m_nHeight;
-                return bSizeChanged ? 1 : 0;
+                return (bRebuilt || bSizeChanged) ? 1 : 0;
             });
         }
 
@@ -256,7 +259,7 @@ namespace BGR.Interop.classes
         }
 
         // Bounding box of the pixels with alpha > 0; the whole image when there are none.
-                private static Int32Rect OpaqueBounds(BgraImage image)
+        private static Int32Rect OpaqueBounds(BgraImage image)
         {
             int nMinX = image.m_nWidth, nMinY = image.m_nHeight, nMaxX = -1, nMaxY = -1;
             for (int y = 0; y < image.m_nHeight; y++)
@@ -279,8 +282,9 @@ namespace BGR.Interop.classes
             return new Int32Rect(nMinX, nMinY, nMaxX - nMinX + 1, nMaxY - nMinY + 1);
         }
 
-        // Background from the mode: blurred, colour look applied, then scaled by upscaling.
-                private void BuildBackground()
+        // Background from the mode: blurred, colour look applied, then scaled by upscaling. The
+        // transparent background is the subject's size, as the editor places the subject at 0, 0 there.
+        private void BuildBackground()
         {
             BgraImage background;
             switch (m_nBgMode)
@@ -295,7 +299,7 @@ namespace BGR.Interop.classes
                     background = m_OwnImage != null ? m_OwnImage.Clone() : new BgraImage(m_Original.m_nWidth, m_Original.m_nHeight);
                     break;
                 default:
-                    background = new BgraImage(m_Original.m_nWidth, m_Original.m_nHeight);
+                    background = new BgraImage(m_Subject.m_nWidth / m_nCanvasScale, m_Subject.m_nHeight / m_nCanvasScale);
                     break;
             }
             Pixels.ApplyLook(background, m_nColorMode);
@@ -307,7 +311,7 @@ namespace BGR.Interop.classes
         }
 
         // The subject scaled to nWidth x nHeight with the subject transparency applied.
-                private BgraImage SubjectLayer(int nWidth, int nHeight)
+        private BgraImage SubjectLayer(int nWidth, int nHeight)
         {
             BgraImage subject = m_Subject;
             if (subject == null)
@@ -320,7 +324,7 @@ namespace BGR.Interop.classes
         }
 
         // The background with the subject drawn over it at its placement.
-                private BgraImage Compose()
+        private BgraImage Compose()
         {
             BgraImage composed = m_Canvas.Clone();
             int nWidth = Math.Max(1, (int)Math.Round(m_OverlayPlacement.Width));

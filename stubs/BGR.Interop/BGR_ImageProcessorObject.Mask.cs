@@ -211,7 +211,7 @@ namespace BGR.Interop.classes
         }
 
         // Original pixels per view pixel (the view shows the current image).
-                private Vector ViewToOriginalScale()
+        private Vector ViewToOriginalScale()
         {
             int nViewWidth = GetWidth();
             int nViewHeight = GetHeight();
@@ -221,7 +221,7 @@ namespace BGR.Interop.classes
         // Probability 0..255 inside the rectangle [nX0, nX1) x [nY0, nY1): colour distance to the
         // mean colour of the rectangle's border band, above the band's own spread, normalised by
         // the largest distance; 0 outside and where the original is transparent.
-                private byte[] EstimateForeground(int nX0, int nY0, int nX1, int nY1)
+        private byte[] EstimateForeground(int nX0, int nY0, int nX1, int nY1)
         {
             int nWidth = m_Original.m_nWidth;
             byte[] p = m_Original.m_aPixels;
@@ -281,7 +281,7 @@ namespace BGR.Interop.classes
 
         // Mask from the probability: >= fg threshold 255, <= 255 - bg threshold 0, linear between
         // (a hard step at the middle for matting mode 0); eroded; user strokes applied.
-                private void ComputeMask(int nMattingMode, int nForegroundThreshold, int nBackgroundThreshold, int nErodeSize)
+        private void ComputeMask(int nMattingMode, int nForegroundThreshold, int nBackgroundThreshold, int nErodeSize)
         {
             int nLow = 255 - nBackgroundThreshold;
             int nHigh = nForegroundThreshold;
@@ -325,7 +325,7 @@ namespace BGR.Interop.classes
         }
 
         // The original with the mask as alpha (the whole original before any mask exists).
-                private BgraImage CutOut()
+        private BgraImage CutOut()
         {
             BgraImage cutOut = m_Original.Clone();
             if (m_aMask != null)

@@ -383,7 +383,7 @@ namespace BGR.Interop.classes
 
         // What the user sees: the cut-out in a mask session, the composition in a change-background
         // session, else the current image.
-                private BgraImage ImageToExport()
+        private BgraImage ImageToExport()
         {
             if (m_bMaskSession && m_Original != null)
             {

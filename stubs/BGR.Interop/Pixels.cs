@@ -9,7 +9,7 @@ using System.Runtime.InteropServices;
 namespace BGR.Interop
 {
     // A picture as straight-alpha BGRA bytes, rows of width * 4 bytes.
-        internal sealed class BgraImage
+    internal sealed class BgraImage
     {
         public readonly int m_nWidth;
         public readonly int m_nHeight;
@@ -34,7 +34,7 @@ namespace BGR.Interop
     }
 
     // Pixel operations on BgraImage. Each returns a new image unless it says "in place".
-        internal static class Pixels
+    internal static class Pixels
     {
         /// <summary>
         /// Decodes a file with GDI+ (first frame); null when it can't be decoded or when a side is
@@ -281,7 +281,7 @@ namespace BGR.Interop
         }
 
         // Copies each source pixel (x, y) to the target pixel index given by target.
-                private static BgraImage Remap(BgraImage src, int nWidth, int nHeight, Func<int, int, int> target)
+        private static BgraImage Remap(BgraImage src, int nWidth, int nHeight, Func<int, int, int> target)
         {
             BgraImage dst = new BgraImage(nWidth, nHeight);
             for (int y = 0; y < src.m_nHeight; y++)

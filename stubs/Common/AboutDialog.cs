@@ -9,7 +9,7 @@ namespace Common
     /// <summary>
     /// Shows a header, the product name and copyright, added text blocks, three links and an OK button.
     /// </summary>
-    public class AboutDialog : Window
+    public class AboutDialog : ChromelessWindow
     {
         /// <summary>
         /// The links the dialog offers.
@@ -38,8 +38,7 @@ namespace Common
         {
             Title = Lang._("Common.About.Title", "About");
             Width = 520;
-            ResizeMode = ResizeMode.NoResize;
-            ShowInTaskbar = false;
+            Init();
 
             ContentGrid = new Grid();
 
@@ -108,15 +107,6 @@ namespace Common
         {
             get { return m_HeaderHost.Content; }
             set { m_HeaderHost.Content = value; }
-        }
-
-        /// <summary>
-        /// Makes the parent the owner and opens the dialog centred on it.
-        /// </summary>
-        public void CenterOnParent(Window parent)
-        {
-            Owner = parent;
-            WindowStartupLocation = WindowStartupLocation.CenterOwner;
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace Common
     /// Lists English and every language with a file "&lt;module&gt;.&lt;language id&gt;.lng" in the application's
     /// language folder; OK makes the selected one the current language.
     /// </summary>
-    public class LanguageDialog : Window
+    public class LanguageDialog : ChromelessWindow
     {
         private const string DefaultLanguageId = "en-us";
 
@@ -30,8 +30,7 @@ namespace Common
             Title = Lang._("Common.Language.Title", "Language");
             Width = 360;
             SizeToContent = SizeToContent.Height;
-            ResizeMode = ResizeMode.NoResize;
-            ShowInTaskbar = false;
+            Init();
 
             m_LanguageList.Margin = new Thickness(8);
             m_LanguageList.MinHeight = 80;
@@ -76,15 +75,6 @@ namespace Common
         {
             get { return m_HeaderHost.Content; }
             set { m_HeaderHost.Content = value; }
-        }
-
-        /// <summary>
-        /// Makes the parent the owner and opens the dialog centred on it.
-        /// </summary>
-        public void CenterOnParent(Window parent)
-        {
-            Owner = parent;
-            WindowStartupLocation = WindowStartupLocation.CenterOwner;
         }
 
         /// <summary>
