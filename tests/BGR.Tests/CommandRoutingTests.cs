@@ -54,6 +54,24 @@ namespace BGR.Tests
             Assert.Equal(MainCommands.none, Globals.GetValidMainCommand(3));
         }
 
+        private class LabelTarget : System.Windows.DependencyObject
+        {
+            public static readonly System.Windows.DependencyProperty LabelProperty =
+                System.Windows.DependencyProperty.Register("Label", typeof(object), typeof(LabelTarget));
+        }
+
+        [Fact]
+        public void LabelObjectsAgreeWithLabelTexts()
+        {
+            foreach (MainCommands command in Enum.GetValues(typeof(MainCommands)))
+            {
+                LabelTarget target = new LabelTarget();
+                object label = Globals.GetMainCommandsTranslationObject(command, target, LabelTarget.LabelProperty);
+                Assert.Equal(Globals.GetCommandTranslation(command), label == null ? "" : label.ToString());
+                Assert.Equal(label == null ? null : Globals.GetCommandTranslation(command), target.GetValue(LabelTarget.LabelProperty));
+            }
+        }
+
         [Fact]
         public void CommandLabelsFollowTheCurrentLanguage()
         {
