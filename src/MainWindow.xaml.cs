@@ -815,15 +815,6 @@ namespace BGR
                     HandleMainCommands(MainCommands.zoom_fit);
                     break;
                 }
-                case "F1":
-                {
-                    // An active editor shows its own help topic for F1.
-                    if (m_ActualEditor == null)
-                    {
-                        HandleMainCommands(MainCommands.help);
-                    }
-                    break;
-                }
                 default:
                 {
                     break;
@@ -832,8 +823,7 @@ namespace BGR
         }
         /// <summary>
         /// While an editor is active, every shortcut goes to the editor first. Plus, Minus and B
-        /// then zoom in either case, and F1 shows help; without an editor F5 and the arrow keys are
-        /// ignored.
+        /// then zoom in either case. Without an editor F1, F5 and the arrow keys are ignored.
         /// </summary>
         private void ShortCutsExecuted(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
@@ -1152,7 +1142,6 @@ namespace BGR
                             try
                             {
                                 mainView.setImageProcessor(m_ActualImage);
-                                m_ActualImage.UpdateParams(LoadInt(Globals.REG_JPEGQUALITY, 100));
                             }
                             catch (Exception Ex)
                             {

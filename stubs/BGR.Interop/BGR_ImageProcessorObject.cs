@@ -35,7 +35,7 @@ namespace BGR.Interop.classes
         private readonly string m_sLoadingErrorId;
         private BgraImage m_Original;
         private BgraImage m_Current;
-        private int m_nJpegQuality = 100;
+        private int m_nJpegQuality = Pixels.Clamp(BGRApp.Instance.LoadInt("jpegQuality", 100), 0, 100);
         private bool m_bUnsavedChanges;
         private readonly List<HistoryEntry> m_aHistory = new List<HistoryEntry>();
         private long m_nNextHistoryId = 1;
@@ -189,8 +189,9 @@ namespace BGR.Interop.classes
 
         /// <summary>
         /// Saves what the user sees: PNG when asked or named .png (unless named .jpg/.jpeg), else
-        /// JPEG at the UpdateParams quality over white. nResult is 0, or -1 nothing to save, -2 the
-        /// file can't be written, -3 encoding failed.
+        /// JPEG over white at the stored jpegQuality (100 when none) from loading on, and at what
+        /// UpdateParams gives after that. nResult is 0, or -1 nothing to save, -2 the file can't be
+        /// written, -3 encoding failed.
         /// </summary>
         public void ExportAsDependenceThreaded(IProgressWindow window, bool bPng, Peru.Uri uri, ref int nResult)
         {
