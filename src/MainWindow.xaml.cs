@@ -440,6 +440,7 @@ namespace BGR
                     catch (Exception ex)
                     {
                         log.Exception(ex);
+                        e.Result = -1;
                     }
                 };
                 bg.RunWorkerCompleted += (s, e) =>
@@ -728,7 +729,7 @@ namespace BGR
         /// <summary>
         /// Returns true when nothing is unsaved, or when the user answers No, in which case the
         /// image and tools are discarded. Answering Yes returns the export result. That result is
-        /// false only when saving failed, and cancelling the save dialog counts as done.
+        /// false when saving failed or the save dialog was cancelled.
         /// </summary>
         private bool ensureChangesSaved()
         {
@@ -1262,8 +1263,8 @@ namespace BGR
         }
         /// <summary>
         /// With no image, or an image without a uri, there is nothing to save and true is returned.
-        /// The dialog starts in the last save-as folder if that folder still exists, and otherwise
-        /// in the source file's folder.
+        /// Cancelling the dialog returns false. The dialog starts in the last save-as folder if that
+        /// folder still exists, and otherwise in the source file's folder.
         /// </summary>
         private bool HandleExportImageAs()
         {
@@ -1341,6 +1342,10 @@ namespace BGR
                     new BGR_Messagebox(Lang._("BGR.Mainwindow.SaveAsReadOnly.title", "Cannot save"), sMessage, BGR_Messagebox.MessageImage.Information, BGR_Messagebox.MessageButton.OK).HandleShowModal();
 
                 }
+            }
+            else
+            {
+                return false;
             }
             return !bSetReadOnly;
         }

@@ -307,6 +307,7 @@ namespace BGR.classes
             catch (System.Exception e)
             {
                 log.Exception(e);
+                m_bCloseAllowed = true;
             }
             MainWindow.Instance.HandleUpdateEnableControls();
 

@@ -146,6 +146,8 @@ namespace BGR.classes
                 MainCommands command = (MainCommands)(ulong)((long)Globals.ainetprefix + (int)nId);
                 if (aCommmandsInMenu.Contains(command))
                 {
+                    Ash_Inet2.ainet_FreeWideString(pCaption);
+                    Ash_Inet2.ainet_FreeWideString(IconPath);
                     return;
                 }
                 // The command is recorded before the item is built. If a later step throws, the

@@ -69,15 +69,15 @@ namespace BGR.classes
         // actual <=== impact <== converter <== gui
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // The value is read back from GridLength.ToString, parsed with the current thread
-            // culture. Pixel lengths parse to their size, while text such as "Auto" fails to parse
-            // and gives 0.5. Null also gives 0.5.
+            // The value is read back from GridLength.ToString, which writes invariant text, so it
+            // is parsed with the invariant culture. Pixel lengths parse to their size, while text
+            // such as "Auto" fails to parse and gives 0.5. Null also gives 0.5.
             if (null != value)
             {
                 System.Windows.GridLength gridLength = (System.Windows.GridLength)value;
                 string sValue = gridLength.ToString();
                 double fValue = 0.5;
-                if (!double.TryParse(sValue, out fValue))
+                if (!double.TryParse(sValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out fValue))
                 {
                     fValue = 0.5;
                 }

@@ -588,7 +588,7 @@ namespace BGR.classes
             Boolean bInvertWheel = MainWindow.Instance.LoadInt(Globals.REG_INVERTMOUSEWHEEL, 0) != 0;
             // Any wheel use makes m_nDelta non-zero, which turns off auto-fit on resize until it
             // is reset.
-            m_nDelta += e.Delta;
+            m_nDelta += Math.Abs(e.Delta);
 
             if (e.Delta > 0)
             {

@@ -58,9 +58,9 @@ namespace BGR.classes
                 m_Results.Add(result);
             }
 
-            // Fewer than two hits means the line misses or only touches the rectangle, and nothing
-            // is added.
-            if (m_Results.Count < 2)
+            // Fewer than two hits, or two at the same corner, means the line misses or only touches
+            // the rectangle, and nothing is added.
+            if (m_Results.Count < 2 || (m_Results.Count == 2 && Geometric.PointIsEqual(m_Results[0], m_Results[1])))
                 return;
 
             Point pt0 = m_Results[0];

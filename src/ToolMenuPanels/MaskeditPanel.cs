@@ -289,8 +289,8 @@ namespace BGR.ToolMenuPanels
             // The panel takes focus so that input reaches it after the panel switch.
             this.Focus();
 
-            // reset animation to force a clean start
-            startStopAnimation(Globals.MaskEditMode.None);
+            // reset animation to force a clean start of the current mode's animation
+            startStopAnimation(m_MaskMode);
 
             m_bBlocked = false;
             UpdateLayout();

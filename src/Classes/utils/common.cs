@@ -41,10 +41,10 @@ namespace BGR.classes.utils
         /// </summary>
         public static BitmapSource copyImage(BitmapSource source)
         {
-            // Width and Height are in device-independent units, so they equal the pixel size only
-            // when the source is 96 DPI.
-            int width = utils.common.roundToInt(source.Width);
-            int height = utils.common.roundToInt(source.Height);
+            // The pixel size, not Width and Height, which are in device-independent units and
+            // differ from it when the source is not 96 DPI.
+            int width = source.PixelWidth;
+            int height = source.PixelHeight;
             Byte[] pixels = new Byte[width * height * 4];
             source.CopyPixels(new Int32Rect(0, 0, width, height), pixels, width * 4, 0);
 
