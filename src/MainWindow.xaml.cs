@@ -1015,7 +1015,7 @@ namespace BGR
             {
                 if (bSizeChanged)
                 {
-                    mainView.updateImagesAndSize(1);
+                    mainView.updateImagesAndSize(Globals.PictureIdModified);
                 }
                 else
                 {

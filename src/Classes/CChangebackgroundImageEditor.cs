@@ -110,14 +110,14 @@ namespace BGR.classes
             }
             m_bCloseAllowed = true;
             CorrectOverlayEditValues(currentRotation);
-            m_PictureView.doUpdateImagesAndSize(21);
+            m_PictureView.doUpdateImagesAndSize(Globals.PictureIdChangeBackgroundBG);
             UpdatePts();
             if (Math.Abs(m_fEditedOverlayWidth) > 1e-05)
             {
                 OnChangeAspectRatioMode(m_nAspectRatioMode == aspectRatio.ar_image);
             }
 
-            m_ForegroundImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), 22, utils.common.roundToInt(m_fEditedOverlayWidth), utils.common.roundToInt(m_fEditedOverlayHeight));
+            m_ForegroundImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), Globals.PictureIdChangeBackgroundFG, utils.common.roundToInt(m_fEditedOverlayWidth), utils.common.roundToInt(m_fEditedOverlayHeight));
             UpdatePicture();
             GC.Collect();
 		    GC.WaitForPendingFinalizers();
@@ -289,7 +289,7 @@ namespace BGR.classes
                     return -1;
                 }
                 CorrectOverlayEditValues(0);
-                m_PictureView.doUpdateImagesAndSize(21);
+                m_PictureView.doUpdateImagesAndSize(Globals.PictureIdChangeBackgroundBG);
                 m_PictureView.doInvalidateVisual();
                 if (!bDoReload)
                 {
@@ -335,10 +335,10 @@ namespace BGR.classes
             }
             else if (currentRotation > 0)
             {
-                m_PictureView.doUpdateImagesAndSize(21);
+                m_PictureView.doUpdateImagesAndSize(Globals.PictureIdChangeBackgroundBG);
             }
             m_bCloseAllowed = true;
-            m_ForegroundImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), 22, utils.common.roundToInt(m_fEditedOverlayWidth), utils.common.roundToInt(m_fEditedOverlayHeight));
+            m_ForegroundImage = new ImageProcessorBitmapSource(m_PictureView.ImageProcessorObject(), Globals.PictureIdChangeBackgroundFG, utils.common.roundToInt(m_fEditedOverlayWidth), utils.common.roundToInt(m_fEditedOverlayHeight));
             GC.Collect();
 		    GC.WaitForPendingFinalizers();
             UpdatePts();

@@ -179,7 +179,7 @@ namespace BGR.classes
 
             m_bCloseAllowed = true;
 
-            m_PictureView.doUpdateImagesAndSize(1);
+            m_PictureView.doUpdateImagesAndSize(classes.Globals.PictureIdModified);
 
             UpdateAllImages();
             m_PictureView.doInvalidateVisual();

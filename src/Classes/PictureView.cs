@@ -159,7 +159,7 @@ namespace BGR.classes
             if (m_DstImageBrush == null)
                 m_DstImageBrush = new ImageBrush();
 
-            ImageProcessorBitmapSource source = new ImageProcessorBitmapSource(m_ImageProcessorObject, 1);
+            ImageProcessorBitmapSource source = new ImageProcessorBitmapSource(m_ImageProcessorObject, Globals.PictureIdModified);
 
             m_DstImageBrush.ImageSource = source;
 
@@ -247,7 +247,7 @@ namespace BGR.classes
             // False keeps the brush and its image and frees only the source's brush data before a
             // new source is attached.
             DisposeDstImageBrush(false);
-            ImageProcessorBitmapSource source = new ImageProcessorBitmapSource(m_ImageProcessorObject, 1);
+            ImageProcessorBitmapSource source = new ImageProcessorBitmapSource(m_ImageProcessorObject, Globals.PictureIdModified);
 
             m_DstImageBrush.ImageSource = source;
 
