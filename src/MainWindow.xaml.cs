@@ -1118,9 +1118,7 @@ namespace BGR
                             {
                                 Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => {
                                     log.Info("error loading image: " + sLoadingError);
-                                    String sMessage = "%TEXT%";
-                                    sMessage = sMessage.Replace("%TEXT%", sLoadingError);
-                                    new BGR_Messagebox(Lang._("BGR.Information.Title", "Information"), sMessage, BGR_Messagebox.MessageImage.Information, BGR_Messagebox.MessageButton.OK).HandleShowModal();
+                                    new BGR_Messagebox(Lang._("BGR.Information.Title", "Information"), sLoadingError, BGR_Messagebox.MessageImage.Information, BGR_Messagebox.MessageButton.OK).HandleShowModal();
 
                                 }));
                             }
@@ -1769,8 +1767,7 @@ namespace BGR
         #endregion
         private void ToolButton_Click(object sender, RoutedEventArgs e)
         {
-            MainCommands caller = (sender as MainCommandsButton).MainCommand;
-            HandleMainCommands(caller);
+            HandleMainCommands((sender as MainCommandsButton).MainCommand);
         }
         /// <summary>
         /// Only a positive dialog result applies the stored JPEG quality, which defaults to 100, to

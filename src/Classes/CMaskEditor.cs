@@ -583,7 +583,7 @@ namespace BGR.classes
         /// </summary>
         public void Update_BG_Transparency(int nValue)
         {
-            m_fBGOpacity = 1.0 - (double)nValue / 100.0;
+            m_fBGOpacity = 1.0 - nValue / 100.0;
             m_PictureView.doInvalidateVisual();
         }
 
@@ -788,9 +788,8 @@ namespace BGR.classes
                 // The drag rectangle is passed through correctRectangle and drawn with corners of
                 // radius 4.
                 Rect rect = BGR.classes.utils.graphics.correctRectangle(new Rect(m_DrawFrameMouseDownPoint, m_DrawFrameMouseMovePoint));
-                SolidColorBrush fillBrush = m_FrameBrush;
                 Pen borderPen = new Pen(m_FramePenColor, 1.0);
-                dc.DrawRoundedRectangle(fillBrush, borderPen, rect, null, 4.0, null, 4.0, null);
+                dc.DrawRoundedRectangle(m_FrameBrush, borderPen, rect, null, 4.0, null, 4.0, null);
             }
         }
     }

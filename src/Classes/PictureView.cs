@@ -190,8 +190,6 @@ namespace BGR.classes
             if (Math.Abs(m_ImageSize.Height) < 0.00001)
                 return;
 
-            double fMinFactor = Math.Min(m_ActualViewsize.Width / m_ImageSize.Width, m_ActualViewsize.Height / m_ImageSize.Height);
-
             m_MaxZoomFactor = 20.0;
             m_MinZoomFactor = 0.0;
         }
@@ -277,7 +275,6 @@ namespace BGR.classes
                     if (bDestroyImage)
                     {
                         source.DisposeImage();
-                        source = null;
                         m_DstImageBrush = null;
                     }
                 }
@@ -421,7 +418,7 @@ namespace BGR.classes
 
             m_ParentSizingControl.UpdateLayout();
 
-            Point ptNew = this.TranslatePoint(new Point(pt.X, pt.Y), m_ParentSizingControl);
+            Point ptNew = this.TranslatePoint(pt, m_ParentSizingControl);
 
             double xDif = ptNew.X - x;
             double yDif = ptNew.Y - y;

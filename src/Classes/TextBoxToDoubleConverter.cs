@@ -52,15 +52,15 @@ namespace BGR.classes
                     dResult = 0.0;
                 }
 
-                if (bToDouble) return (double)dResult;
+                if (bToDouble) return dResult;
 
-                string szResult = String.Format(CultureInfo.InvariantCulture, "{0:0.00}", dResult); ;
+                string szResult = String.Format(CultureInfo.InvariantCulture, "{0:0.00}", dResult);
                 // Partial input such as "1." would be reformatted to "1.00"; the typed text is
                 // kept instead, so editing is not disturbed.
                 if (szResult.Length > s.Length)
                     if (szResult.StartsWith(s)) return s;
 
-                return (string)szResult;
+                return szResult;
             }
             catch
             {

@@ -53,14 +53,14 @@ namespace BGR.classes
                 // The cast cuts off the fraction: "3.9" becomes 3 and "-3.9" becomes -3.
                 dResult = (int)dResult;
 
-                if (bToDouble) return (double)dResult;
+                if (bToDouble) return dResult;
 
-                string szResult = String.Format(CultureInfo.InvariantCulture, "{0}", dResult); ;
+                string szResult = String.Format(CultureInfo.InvariantCulture, "{0}", dResult);
                 // Text whose formatted number starts with what was typed is kept unchanged.
                 if (szResult.Length > s.Length)
                     if (szResult.StartsWith(s)) return s;
 
-                return (string)szResult;
+                return szResult;
             }
             catch
             {

@@ -257,8 +257,7 @@ namespace BGR.ToolMenuPanels
                 return;  
             }
 
-            MainCommands nView = MainCommands.upscale;
-            MainWindow.Instance.HandleMainCommands(nView);
+            MainWindow.Instance.HandleMainCommands(MainCommands.upscale);
         }
 
         private void RadioButtonBGColor_Click(object sender, RoutedEventArgs e)
@@ -317,8 +316,7 @@ namespace BGR.ToolMenuPanels
                 return;
             }
 
-            MainCommands nView = (sender as MainCommandsButton).MainCommand;
-            MainWindow.Instance.HandleMainCommands(nView);
+            MainWindow.Instance.HandleMainCommands((sender as MainCommandsButton).MainCommand);
         }
 
         private void RadioButtonOwnImage_Click(object sender, RoutedEventArgs e)

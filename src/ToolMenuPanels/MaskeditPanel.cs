@@ -85,9 +85,9 @@ namespace BGR.ToolMenuPanels
             startStopAnimation(m_MaskMode);
             UpdateLayout();
 
-            radioButtonRemove.IsChecked = ((m_MaskMode == Globals.MaskEditMode.Remove) ? true : false);
-            radioButtonAdd.IsChecked = ((m_MaskMode == Globals.MaskEditMode.Add) ? true : false);
-            radioButtonFrame.IsChecked = ((m_MaskMode == Globals.MaskEditMode.Frame) ? true : false);
+            radioButtonRemove.IsChecked = (m_MaskMode == Globals.MaskEditMode.Remove);
+            radioButtonAdd.IsChecked = (m_MaskMode == Globals.MaskEditMode.Add);
+            radioButtonFrame.IsChecked = (m_MaskMode == Globals.MaskEditMode.Frame);
 
 
             BrushWidthSlider.Minimum = 1;           // min brush width
@@ -309,14 +309,14 @@ namespace BGR.ToolMenuPanels
 
                 radioButtonAdd.IsChecked = false;
                 radioButtonFrame.IsChecked = false;
-                radioButtonRemove.IsChecked = (m_MaskMode == Globals.MaskEditMode.Remove) ? true : false;
+                radioButtonRemove.IsChecked = (m_MaskMode == Globals.MaskEditMode.Remove);
 
             } else if (mode == Globals.MaskEditMode.Add) {
                 m_MaskMode = (m_MaskMode == Globals.MaskEditMode.Add) ? Globals.MaskEditMode.None : Globals.MaskEditMode.Add;
 
                 radioButtonRemove.IsChecked = false;
                 radioButtonFrame.IsChecked = false;
-                radioButtonAdd.IsChecked = (m_MaskMode == Globals.MaskEditMode.Add) ? true : false;
+                radioButtonAdd.IsChecked = (m_MaskMode == Globals.MaskEditMode.Add);
 
             }
             else if (mode == Globals.MaskEditMode.Frame)
@@ -325,7 +325,7 @@ namespace BGR.ToolMenuPanels
 
                 radioButtonAdd.IsChecked = false;
                 radioButtonRemove.IsChecked = false;
-                radioButtonFrame.IsChecked = (m_MaskMode == Globals.MaskEditMode.Frame) ? true : false;
+                radioButtonFrame.IsChecked = (m_MaskMode == Globals.MaskEditMode.Frame);
 
             }
             else

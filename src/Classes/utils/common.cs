@@ -142,8 +142,8 @@ namespace BGR.classes.utils
         /// </summary>
         public static Rect calcViewPort(Size displaySize, Size imageSize)
         {
-            double x = (double)displaySize.Width / (double)displaySize.Height;
-            double y = (double)imageSize.Width / (double)imageSize.Height;
+            double x = displaySize.Width / displaySize.Height;
+            double y = imageSize.Width / imageSize.Height;
             Rect viewport = new Rect();
             // The image is narrower than the display, so it fills the height.
             if (y < x)
