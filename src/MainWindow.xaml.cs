@@ -879,9 +879,9 @@ namespace BGR
         /// </summary>
         private bool CheckFirstStart()
         {
-            bool ress = (LoadInt(Globals.REG_FIRSTSTART, 1) != 0);
+            bool bFirstStart = (LoadInt(Globals.REG_FIRSTSTART, 1) != 0);
             StoreInt(Globals.REG_FIRSTSTART, 0);
-            return ress;
+            return bFirstStart;
         }
 
         #region regedit
@@ -1479,9 +1479,9 @@ namespace BGR
                 mainView.outputEventListener = (IOutputEventListener)m_ActualEditor;
                 mainView.InvalidateVisual();
 
-                IImageEditorPanel mtp = this.activeToolGroupMenu.getAndActivateItem(command);
-                m_ActualEditor.Init (mtp);
-                mtp.setActionHandler(m_ActualEditor, bReloadOldSettings);
+                IImageEditorPanel editorPanel = this.activeToolGroupMenu.getAndActivateItem(command);
+                m_ActualEditor.Init (editorPanel);
+                editorPanel.setActionHandler(m_ActualEditor, bReloadOldSettings);
             }
             return true;
         }

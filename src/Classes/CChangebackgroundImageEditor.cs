@@ -32,14 +32,14 @@ namespace BGR.classes
         private Point[] m_aLastMarkPoints = new Point[m_nEditMarkCount];
         private List<ImageDrawing> m_MouseMarkers = new List<ImageDrawing>();
         private bool m_bCloseAllowed = true;
-        private int m_nActualOpacity;
+        private int m_nActualTransparency;
         private int m_nActualBlurFactor;
         private string m_sActualBackgroundImagePath = "";
 
         public CChangebackgroundImageEditor(IPictureView pictureView, System.Windows.IInputElement inputElement)
             : base(pictureView, inputElement)
         {
-            m_nActualOpacity = 0;
+            m_nActualTransparency = 0;
             m_nActualBlurFactor = 0;
             m_bClippingZero = false;
             m_BGMode = Globals.bgMode.Transparent;
@@ -66,9 +66,9 @@ namespace BGR.classes
             {
                 return;
             }
-            double overlayHeight = this.m_fEditedOverlayWidth;
+            double fTmp = this.m_fEditedOverlayWidth;
             this.m_fEditedOverlayWidth = this.m_fEditedOverlayHeight;
-            this.m_fEditedOverlayHeight = overlayHeight;
+            this.m_fEditedOverlayHeight = fTmp;
         }
 
         private void ResetEditvalues()
@@ -89,10 +89,10 @@ namespace BGR.classes
         public override int HandleCommand(MainCommands command)
         {
             m_bCloseAllowed = false;
-            int currentRotation = m_PictureView.ImageProcessorObject().ChangeBackground_HandleDirectCommandThreaded(MainWindow.Instance, (ulong)command);
-            if (currentRotation < 0)
+            int nResult = m_PictureView.ImageProcessorObject().ChangeBackground_HandleDirectCommandThreaded(MainWindow.Instance, (ulong)command);
+            if (nResult < 0)
             {
-                if (currentRotation > -100)
+                if (nResult > -100)
                 {
                     m_ForegroundImage = null;
                 }
@@ -100,16 +100,16 @@ namespace BGR.classes
                 UpdatePicture();
                 MainWindow.Instance.HandleUpdateEnableControls();
                 m_bCloseAllowed = true;
-                return currentRotation;
+                return nResult;
             }
-            else if (currentRotation == 1)
+            else if (nResult == 1)
             {
                 ResetEditvalues();
                 UpdatePicture();
                 MainWindow.Instance.HandleUpdateEnableControls();
             }
             m_bCloseAllowed = true;
-            CorrectOverlayEditValues(currentRotation);
+            CorrectOverlayEditValues(nResult);
             m_PictureView.doUpdateImagesAndSize(Globals.PictureIdChangeBackgroundBG);
             UpdatePts();
             if (Math.Abs(m_fEditedOverlayWidth) > 1e-05)
@@ -170,7 +170,7 @@ namespace BGR.classes
 
         public override void Init(BGR.ToolMenuPanels.IImageEditorPanel editorPanel)
         {
-            m_nActualOpacity = 0;
+            m_nActualTransparency = 0;
             m_nActualBlurFactor = 0;
             m_bCloseAllowed = false;
             m_PictureView.ImageProcessorObject().ChangeBackground_InitThreaded(MainWindow.Instance);
@@ -265,7 +265,7 @@ namespace BGR.classes
             UpdateState(editStates.stRectangleReady);
         }
 
-        public int UpdatebackgroundAction(Globals.bgMode Mode, Globals.bgColorMode colorMode, string backgroundImagePath, int nOpacity, int nBlurFactor, bool bKeepAspectRatio, bool bForceBGUpdate)
+        public int UpdatebackgroundAction(Globals.bgMode Mode, Globals.bgColorMode colorMode, string backgroundImagePath, int nTransparency, int nBlurFactor, bool bKeepAspectRatio, bool bForceBGUpdate)
         {
             bool bDoReload = (m_BGMode == Globals.bgMode.Blur || m_BGMode == Globals.bgMode.Original) && (Mode == Globals.bgMode.Blur || Mode == Globals.bgMode.Original);
             bDoReload = bDoReload || (m_BGMode == Globals.bgMode.OwnImage && Mode == Globals.bgMode.OwnImage && m_sActualBackgroundImagePath.CompareTo(backgroundImagePath) == 0);
@@ -297,7 +297,7 @@ namespace BGR.classes
                 }
             }
             m_sActualBackgroundImagePath = backgroundImagePath;
-            m_nActualOpacity = nOpacity;
+            m_nActualTransparency = nTransparency;
             m_nActualBlurFactor = nBlurFactor;
             double width = m_aEditMarks[7].pt.X - m_aEditMarks[0].pt.X;
             double height = m_aEditMarks[7].pt.Y - m_aEditMarks[0].pt.Y;
@@ -312,8 +312,8 @@ namespace BGR.classes
                 width = 10;
             }
             m_bCloseAllowed = false;
-            int currentRotation = m_PictureView.ImageProcessorObject().ChangeBackground_UpdateOverlayImage(m_nActualOpacity, m_aEditMarks[0].pt.X, m_aEditMarks[0].pt.Y, width, height, bKeepAspectRatio, ref m_fEditedOverlayWidth, ref m_fEditedOverlayHeight);
-            if (currentRotation < 0)
+            int nResult = m_PictureView.ImageProcessorObject().ChangeBackground_UpdateOverlayImage(m_nActualTransparency, m_aEditMarks[0].pt.X, m_aEditMarks[0].pt.Y, width, height, bKeepAspectRatio, ref m_fEditedOverlayWidth, ref m_fEditedOverlayHeight);
+            if (nResult < 0)
             {
                 m_ForegroundImage = null;
                 ResetEditvalues();
@@ -323,8 +323,8 @@ namespace BGR.classes
                 return -1;
             }
             m_bCloseAllowed = false;
-            currentRotation = m_PictureView.ImageProcessorObject().ChangeBackground_UpdateBGImageThreaded(MainWindow.Instance, m_nActualBlurFactor);
-            if (currentRotation < 0)
+            nResult = m_PictureView.ImageProcessorObject().ChangeBackground_UpdateBGImageThreaded(MainWindow.Instance, m_nActualBlurFactor);
+            if (nResult < 0)
             {
                 m_ForegroundImage = null;
                 ResetEditvalues();
@@ -333,7 +333,7 @@ namespace BGR.classes
                 m_bCloseAllowed = true;
                 return -1;
             }
-            else if (currentRotation > 0)
+            else if (nResult > 0)
             {
                 m_PictureView.doUpdateImagesAndSize(Globals.PictureIdChangeBackgroundBG);
             }
@@ -411,7 +411,7 @@ namespace BGR.classes
                 {
                     EndEditMark();
                     UpdateState(editStates.stRectangleReady);
-                    UpdatebackgroundAction(m_BGMode, m_BGColorMode, m_sActualBackgroundImagePath, m_nActualOpacity, m_nActualBlurFactor, m_nAspectRatioMode == aspectRatio.ar_image, false);
+                    UpdatebackgroundAction(m_BGMode, m_BGColorMode, m_sActualBackgroundImagePath, m_nActualTransparency, m_nActualBlurFactor, m_nAspectRatioMode == aspectRatio.ar_image, false);
                 }
             }
 

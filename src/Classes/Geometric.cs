@@ -152,10 +152,10 @@ namespace BGR.classes
 
             // Vector * Vector is the dot product. The clamp keeps rounding error from pushing it
             // outside -1..1, where Acos would return NaN.
-            double by = (v1 / fLength1) * (v2 / fLength2);
-            by = Math.Max(-1.0d, Math.Min(by, 1.0d));
+            double fCosAngle = (v1 / fLength1) * (v2 / fLength2);
+            fCosAngle = Math.Max(-1.0d, Math.Min(fCosAngle, 1.0d));
 
-            double angle = Math.Acos(by);
+            double angle = Math.Acos(fCosAngle);
 
             return angle;
         }

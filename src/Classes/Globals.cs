@@ -122,12 +122,12 @@ namespace BGR.classes
         /// </summary>
         public static MainCommands GetValidMainCommand(Int64 nId)
         {
-            Array a = Enum.GetValues(typeof(MainCommands));
+            Array aCommands = Enum.GetValues(typeof(MainCommands));
             MainCommands command = (MainCommands)((UInt64)nId);
 
-            foreach (MainCommands a_command in a)
+            foreach (MainCommands declaredCommand in aCommands)
             {
-                if (a_command == command)
+                if (declaredCommand == command)
                 {
                     return command;
                 }

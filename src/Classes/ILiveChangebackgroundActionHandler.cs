@@ -12,7 +12,7 @@ namespace BGR.classes
         /// <param name="Mode">which background choice to use</param>
         /// <param name="bForceBGUpdate">force a background deletion and re-creation (otherweise the BG is reused for performance reasons)</param>
         /// <returns>-2 if error</returns>
-        int UpdatebackgroundAction(Globals.bgMode Mode, Globals.bgColorMode colorMode, string backgroundImagePath, int nOpacity, int nBlurFactor, bool bKeepAspectRatio, bool bForceBGUpdate);
+        int UpdatebackgroundAction(Globals.bgMode Mode, Globals.bgColorMode colorMode, string backgroundImagePath, int nTransparency, int nBlurFactor, bool bKeepAspectRatio, bool bForceBGUpdate);
     }
 
 }

@@ -52,15 +52,15 @@ namespace BGR.Classes.Valueconverter
       double fFactor = m_fDefaultFactor;
       if (parameter != null)
         {
-          bool bInvariant = false;
+          bool bParsed = false;
           try
             {
               // Invariant culture is tried first so "0.5" in XAML parses the same on every
               // machine; the current culture is the fallback.
               if (double.TryParse(parameter.ToString(), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out fFactor))
-                bInvariant = true;
+                bParsed = true;
               else if (double.TryParse(parameter.ToString(), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture, out fFactor))
-                bInvariant = true;
+                bParsed = true;
               else
                 fFactor = (m_fDefaultFactor);
             }
@@ -72,7 +72,7 @@ namespace BGR.Classes.Valueconverter
 
           // A factor near zero is replaced by the default, so division never produces infinity;
           // 1e-14 becomes 1.0.
-          if (bInvariant && Math.Abs(fFactor) < 0.0000000000001)
+          if (bParsed && Math.Abs(fFactor) < 0.0000000000001)
             fFactor = m_fDefaultFactor;
         }
 

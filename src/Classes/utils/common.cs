@@ -49,14 +49,14 @@ namespace BGR.classes.utils
             source.CopyPixels(new Int32Rect(0, 0, width, height), pixels, width * 4, 0);
 
             WriteableBitmap result = new WriteableBitmap(width, height, 96, 96, PixelFormats.Bgra32, null);
-            IntPtr IntPointer = result.BackBuffer;
+            IntPtr pRow = result.BackBuffer;
 
             // Copies one row at a time because BackBufferStride can be larger than width * 4, so
             // one bulk copy would misalign rows.
             for (int i = 0; i < height; i++)
             {
-                System.Runtime.InteropServices.Marshal.Copy(pixels, i * width * 4, IntPointer, width * 4);//here I am copying line by line
-                IntPointer = System.IntPtr.Add(IntPointer, result.BackBufferStride);
+                System.Runtime.InteropServices.Marshal.Copy(pixels, i * width * 4, pRow, width * 4);//here I am copying line by line
+                pRow = System.IntPtr.Add(pRow, result.BackBufferStride);
             }
             // Freezing makes the bitmap read-only and usable from other threads.
             result.Freeze();
@@ -120,14 +120,14 @@ namespace BGR.classes.utils
                 return false;
             }
             
-            string aLocal = uri.Scheme;
-            if (aLocal == null)
+            string sScheme = uri.Scheme;
+            if (sScheme == null)
             {
                 return false;
             }
 
             // CompareTo is culture-sensitive, so the match is not strictly ordinal.
-            return aLocal.CompareTo(scheme) == 0;
+            return sScheme.CompareTo(scheme) == 0;
         }
 
         public static string getFileNameFromUri(Peru.Uri uri)
@@ -142,19 +142,19 @@ namespace BGR.classes.utils
         /// </summary>
         public static Rect calcViewPort(Size displaySize, Size imageSize)
         {
-            double x = displaySize.Width / displaySize.Height;
-            double y = imageSize.Width / imageSize.Height;
+            double fDisplayAspect = displaySize.Width / displaySize.Height;
+            double fImageAspect = imageSize.Width / imageSize.Height;
             Rect viewport = new Rect();
             // The image is narrower than the display, so it fills the height.
-            if (y < x)
+            if (fImageAspect < fDisplayAspect)
             {
                 viewport.Height = displaySize.Height;
-                viewport.Width = displaySize.Height * y;
+                viewport.Width = displaySize.Height * fImageAspect;
             }
             else
             {
                 viewport.Width = displaySize.Width;
-                viewport.Height = displaySize.Width / y;
+                viewport.Height = displaySize.Width / fImageAspect;
             }
             viewport.X = (displaySize.Width - viewport.Width) / 2.0f;
             viewport.Y = (displaySize.Height - viewport.Height) / 2.0f;
@@ -171,30 +171,30 @@ namespace BGR.classes.utils
         }
 
         /// <summary>
-        /// Returns true when sParent begins with sChild, so the second argument is the prefix being
-        /// tested. Trailing backslashes are ignored, and the match is plain text, not by path
-        /// segment.
+        /// Returns true when sChildPath begins with sParentPath, so the second argument is the
+        /// prefix being tested. Trailing backslashes are ignored, and the match is plain text, not
+        /// by path segment.
         /// </summary>
-        public static bool isChildOf(string sParent, string sChild)
+        public static bool isChildOf(string sChildPath, string sParentPath)
         {
             // remove a "\" at the end
-            while (sParent.EndsWith(@"\"))
+            while (sChildPath.EndsWith(@"\"))
             {
-                sParent = sParent.Substring(0, sParent.Length - 1);
+                sChildPath = sChildPath.Substring(0, sChildPath.Length - 1);
             }
 
-            while (sChild.EndsWith(@"\"))
+            while (sParentPath.EndsWith(@"\"))
             {
-                sChild = sChild.Substring(0, sChild.Length - 1);
+                sParentPath = sParentPath.Substring(0, sParentPath.Length - 1);
             }
          
             // An empty path, or one that was only backslashes, never matches.
-            if (sChild.Length == 0 || sParent.Length == 0)
+            if (sParentPath.Length == 0 || sChildPath.Length == 0)
             {
                 return false;
             }
 
-            return sParent.StartsWith(sChild);
+            return sChildPath.StartsWith(sParentPath);
         }
     }
 }
