@@ -722,19 +722,19 @@ namespace BGR.classes
         /// </summary>
         public override void OnRender(DrawingContext dc, Size renderSize)
         {
-            bool bRenderOrignalImage = true;
+            bool bRenderOriginalImage = true;
             if (null != m_BackgroundImage)
             {
                 dc.PushOpacity(m_fBGOpacity);
                 dc.DrawImage(m_BackgroundImage, new Rect(0, 0, m_PictureView.getImageWidth(), m_PictureView.getImageHeight()));
                 dc.Pop();
-                bRenderOrignalImage = false;
+                bRenderOriginalImage = false;
             }
 
             if (null != m_ForegroundImage)
             {
                 dc.DrawImage(m_ForegroundImage, new Rect(0, 0, m_PictureView.getImageWidth(), m_PictureView.getImageHeight()));
-                bRenderOrignalImage = false;
+                bRenderOriginalImage = false;
             }
 
             if (null != m_UserMaskImage)
@@ -742,10 +742,10 @@ namespace BGR.classes
                 dc.PushOpacity(m_fCursorOpacity);
                 dc.DrawImage(m_UserMaskImage, new Rect(0, 0, m_PictureView.getImageWidth(), m_PictureView.getImageHeight()));
                 dc.Pop();
-                bRenderOrignalImage = false;
+                bRenderOriginalImage = false;
             }
 
-            if (bRenderOrignalImage)
+            if (bRenderOriginalImage)
             {
                 var image = m_PictureView.Image();
                 if (null != image)

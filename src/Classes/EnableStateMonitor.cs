@@ -155,11 +155,11 @@ namespace BGR.classes
         /// edits gives HasUnsavedChanges and MaskEditorHasChanges true and
         /// MaskEditorHasResetEnabled equal to MaskEditorResetEnabled.
         /// </summary>
-        public void UpdateEnableState(bool bHasUsavedChanges, bool bHasUnsavedEdits, bool HasUnsavedMaskEditorEdits, bool MaskEditorResetEnabled, bool bImageIsvalid)
+        public void UpdateEnableState(bool bHasUnsavedChanges, bool bHasUnsavedEdits, bool HasUnsavedMaskEditorEdits, bool MaskEditorResetEnabled, bool bImageIsvalid)
         {
             FileAvailable = (bImageIsvalid);
             FileNotAvailable = !bImageIsvalid;
-            HasUnsavedChanges = bImageIsvalid && (bHasUsavedChanges || bHasUnsavedEdits || HasUnsavedMaskEditorEdits);
+            HasUnsavedChanges = bImageIsvalid && (bHasUnsavedChanges || bHasUnsavedEdits || HasUnsavedMaskEditorEdits);
 
             MaskEditorHasChanges = bImageIsvalid & HasUnsavedMaskEditorEdits;
             MaskEditorHasResetEnabled = bImageIsvalid & MaskEditorResetEnabled;

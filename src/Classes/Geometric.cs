@@ -130,9 +130,9 @@ namespace BGR.classes
                 return false;
             }
 
-            double fLenght = (perpendicular - point).Length;
+            double fLength = (perpendicular - point).Length;
 
-            return fLenght < fDistance;
+            return fLength < fDistance;
         
         }
 

@@ -16,7 +16,7 @@ namespace BGR.classes
     /// </summary>
     class ImageProcessorBitmapSource : BitmapSource
     {
-        private BGR_ImageProcessorObject m_ImageProcesorObject;
+        private BGR_ImageProcessorObject m_ImageProcessorObject;
         private int m_ImageWidth;
         private int m_ImageHeight;
 
@@ -35,7 +35,7 @@ namespace BGR.classes
             {
                 log.Error("ImageProcessorBitmapSource: received Invalid image source");
 
-                m_ImageProcesorObject = null;
+                m_ImageProcessorObject = null;
                 m_ImageWidth = 0;
                 m_ImageHeight = 0;
                 m_nType = -1;
@@ -46,7 +46,7 @@ namespace BGR.classes
 
             m_nType = nType;
 
-            m_ImageProcesorObject = image;
+            m_ImageProcessorObject = image;
             m_ImageWidth = image.GetWidth();
             m_ImageHeight = image.GetHeight();
 
@@ -63,7 +63,7 @@ namespace BGR.classes
             {
                 log.Error("ImageProcessorBitmapSource: received Invalid image source");
 
-                m_ImageProcesorObject = null;
+                m_ImageProcessorObject = null;
                 m_ImageWidth = 0;
                 m_ImageHeight = 0;
                 m_nType = -1;
@@ -71,7 +71,7 @@ namespace BGR.classes
                 throw new System.Exception("Invalid Image data.");
             }
 
-            m_ImageProcesorObject = image;
+            m_ImageProcessorObject = image;
             m_ImageWidth = nWidth;
             m_ImageHeight = nHeight;
             m_nType = nType;
@@ -85,7 +85,7 @@ namespace BGR.classes
         /// </summary>
         public void DisposeImage()
         {
-            m_ImageProcesorObject = null;
+            m_ImageProcessorObject = null;
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace BGR.classes
         /// </summary>
         protected override Freezable CreateInstanceCore()
         {
-            return (new ImageProcessorBitmapSource(this.m_ImageProcesorObject, this.m_nType, this.m_ImageWidth, this.m_ImageHeight));
+            return (new ImageProcessorBitmapSource(this.m_ImageProcessorObject, this.m_nType, this.m_ImageWidth, this.m_ImageHeight));
         }
 
         public override PixelFormat Format { get { return PixelFormats.Bgra32; } }
@@ -139,7 +139,7 @@ namespace BGR.classes
         /// </summary>
         public override void CopyPixels(Int32Rect sourceRect, Array pixels,  int stride,   int offset)
         {
-            if ( m_ImageProcesorObject == null) return;
+            if ( m_ImageProcessorObject == null) return;
 
             GCHandle pinnedPixelsArray = GCHandle.Alloc(pixels, GCHandleType.Pinned);
             IntPtr pointerToPixelsArray = pinnedPixelsArray.AddrOfPinnedObject();
@@ -148,7 +148,7 @@ namespace BGR.classes
 
             if (sourceRect.Width == m_ImageWidth && sourceRect.Height == m_ImageHeight)
             {
-                m_ImageProcesorObject.PutImageInBuffer(m_nType, 
+                m_ImageProcessorObject.PutImageInBuffer(m_nType, 
                     pointerToPixelsArray,
                     nPixelsArraySize, 
                     sourceRect.Width, 

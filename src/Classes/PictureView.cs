@@ -109,14 +109,14 @@ namespace BGR.classes
         /// <summary>
         /// zoom_fit fits the whole image into the view, as a new image or a resize does.
         /// </summary>
-        public void handleMoveCommand(MainCommands command, Boolean bDoInavlidateVisual)
+        public void handleMoveCommand(MainCommands command, Boolean bDoInvalidateVisual)
         {
             if (command == MainCommands.zoom_fit && m_ImageProcessorObject != null)
             {
                 HandleZoomRectangle(new Point(0, 0), new Point(m_ImageProcessorObject.GetWidth(), m_ImageProcessorObject.GetHeight()), 0.95);
             }
 
-            if (bDoInavlidateVisual)
+            if (bDoInvalidateVisual)
             {
                 doInvalidateVisual();
             }

@@ -11,7 +11,7 @@ namespace BGR.classes.utils
         /// <typeparam name="T">DependencyObject</typeparam>
         /// <param name="current">The current control to evaluate.</param>
         /// <param name="bReturnTopMost">Return the upper most element</param>
-        public static T FindAnchestor<T>(DependencyObject current, bool bReturnTopMost = false)
+        public static T FindAncestor<T>(DependencyObject current, bool bReturnTopMost = false)
            where T : DependencyObject
         {
             do
@@ -22,7 +22,7 @@ namespace BGR.classes.utils
                     {
                         // The recursive call returns null when no higher T exists, and the current
                         // match is used instead.
-                        DependencyObject parent = FindAnchestor<T>(VisualTreeHelper.GetParent(current), bReturnTopMost);
+                        DependencyObject parent = FindAncestor<T>(VisualTreeHelper.GetParent(current), bReturnTopMost);
                         if(parent != null && parent is T)
                         {
                             return (T)parent;
